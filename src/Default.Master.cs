@@ -390,17 +390,14 @@ namespace RalbeTec.ILLiad.WebCirculation
                         case Circulation.CirculationOperation.Renew:
                             if (transactionRequest.RenewalsAllowed.HasValue && !transactionRequest.RenewalsAllowed.Value)
                             {
-                                // The first argument comes from the query string, not from the
-                                // typed input. It is empty on this master's postbacks unless a
-                                // TransactionNumber parameter is present.
-                                AppendStatus(string.Format(Resources.WebResources.RenewalInvalid, Request.Params["TransactionNumber"], string.Format(Resources.WebResources.RenewalsNotAllowed, transactionRequest.TransactionNumber)), "failure");
+                                AppendStatus(string.Format(Resources.WebResources.RenewalInvalid, transactionRequest.TransactionNumber, string.Format(Resources.WebResources.RenewalsNotAllowed, transactionRequest.TransactionNumber)), "failure");
                             }
                             else if (!Circulation.IsRenewalRequestPeriodValid(transactionRequest.TransactionNumber))
                             {
                                 // RenewalsBegin and RenewalsEnd are read with .Value, so this
                                 // message assumes both dates are set whenever the renewal period
                                 // is invalid.
-                                AppendStatus(string.Format(Resources.WebResources.RenewalInvalid, Request.Params["TransactionNumber"], string.Format(Resources.WebResources.InvalidRenewalPeriod, transactionRequest.TransactionNumber, transactionRequest.RenewalsBegin.Value.ToShortDateString(), transactionRequest.RenewalsEnd.Value.ToShortDateString())), "failure");
+                                AppendStatus(string.Format(Resources.WebResources.RenewalInvalid, transactionRequest.TransactionNumber, string.Format(Resources.WebResources.InvalidRenewalPeriod, transactionRequest.TransactionNumber, transactionRequest.RenewalsBegin.Value.ToShortDateString(), transactionRequest.RenewalsEnd.Value.ToShortDateString())), "failure");
                             }
                             else if (clearUser)
                             {

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using RalbeTec.Communication;
 using log4net;
 using System.Data.SqlClient;
 using RalbeTec.Configuration;

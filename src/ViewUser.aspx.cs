@@ -7,20 +7,15 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.SessionState;
 using log4net;
-using RalbeTec.Logging;
 using RalbeTec.Configuration;
-using RalbeTec.Security.Encryption;
 using RalbeTec.Security.Authentication;
 using System.Data.SqlClient;
-using RalbeTec.Interfaces;
 using RalbeTec.Security;
 using RalbeTec.ILLiad.Results;
 using RalbeTec.ILLiad;
 using Resources;
 using DevExpress.Web;
 using DevExpress.Web.ASPxGridView;
-using DevExpress.Web.ASPxEditors;
-using RalbeTec.Utilities;
 
 namespace RalbeTec.ILLiad.WebCirculation
 {
