@@ -16,11 +16,12 @@ if [ ! -f src/bin/RalbeTec.ILLiad.WebCirculation.dll ] || [ ! -f stubs/SqlServer
 fi
 
 run=$(mktemp -d)
+chmod 755 "$run"
 trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$run"' EXIT
 trap 'exit 0' INT TERM
 
 dotnet stubs/SqlServer/bin/SqlServer.dll "$SQL_PORT" src/App_Data/Schema.sql "$DATA" > "$run/sql.log" 2>&1 &
-until grep -q listening "$run/sql.log"; do sleep 0.2; done
+until grep -qs listening "$run/sql.log"; do sleep 0.2; done
 
 fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" > "$run/fastcgi.log" 2>&1 &
 

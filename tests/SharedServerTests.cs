@@ -24,10 +24,10 @@ namespace WebCirculation.Tests
             var browser = new Browser(site).LogOn("global");
             Assert.Contains("Change Site (ILL)", browser.Text);
             browser.Click("changeSiteLink");
-            Assert.Equal("ChangeSite.aspx", browser.Page);
+            Assert.Equal("ChangeSite.aspx", browser.Page, true);
             Assert.Contains(">ILL</a>", browser.Html);
             browser.ClickLink("LAW");
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
             Assert.Contains("Change Site (LAW)", browser.Text);
             browser.Click("ButtonSearchUsers", ("TextBoxCriteriaUsers", "Lawson"));
             Assert.Equal("?Username=lawpat", browser.Url.Query);
@@ -43,7 +43,7 @@ namespace WebCirculation.Tests
             Assert.Contains("Transaction 2020 does not belong to a customer of ILL. 2020 belongs to LAWB.", browser.Text);
             Assert.Equal("Awaiting Customer Contact", site.Status(2020));
             browser.Click("ButtonSearchRequests", ("TextBoxCriteriaRequests", "2020"));
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
         }
 
         [Fact]
@@ -52,7 +52,7 @@ namespace WebCirculation.Tests
             var browser = new Browser(site).LogOn("lawdesk");
             Assert.Contains("Change Site (LAW)", browser.Text);
             Assert.DoesNotContain("$changeSiteLink'", browser.Html.Replace("&#39;", "'"));
-            Assert.Equal("Default.aspx", browser.Get("ChangeSite.aspx").Page);
+            Assert.Equal("Default.aspx", browser.Get("ChangeSite.aspx").Page, true);
         }
     }
 

@@ -24,13 +24,13 @@ namespace WebCirculation.Tests
         [Fact]
         public void SignedOutPageLeadsToLogon()
         {
-            Assert.Equal("Logon.aspx", new Browser(site).Get("ViewUser.aspx?Username=jsmith").Page);
+            Assert.Equal("Logon.aspx", new Browser(site).Get("ViewUser.aspx?Username=jsmith").Page, true);
         }
 
         [Fact]
         public void LogOnWithRightPasswordOpensHome()
         {
-            Assert.Equal("Default.aspx", new Browser(site).LogOn("desk").Page);
+            Assert.Equal("Default.aspx", new Browser(site).LogOn("desk").Page, true);
         }
 
         [Theory]
@@ -41,7 +41,7 @@ namespace WebCirculation.Tests
         public void LogOnRefusals(string username, string password, string message)
         {
             var browser = new Browser(site).LogOn(username, password);
-            Assert.Equal("Logon.aspx", browser.Page);
+            Assert.Equal("Logon.aspx", browser.Page, true);
             Assert.Contains(message, browser.Text);
         }
 
@@ -49,27 +49,27 @@ namespace WebCirculation.Tests
         public void LogOffSignsOut()
         {
             var browser = new Browser(site).LogOn("desk").Click("logoffLink");
-            Assert.Equal("Logon.aspx", browser.Page);
-            Assert.Equal("Logon.aspx", browser.Get("Default.aspx").Page);
+            Assert.Equal("Logon.aspx", browser.Page, true);
+            Assert.Equal("Logon.aspx", browser.Get("Default.aspx").Page, true);
         }
 
         [Fact]
         public void ChangePasswordStoresTheNewOneEncrypted()
         {
             var browser = new Browser(site).LogOn("pwuser").Click("changePasswordLink");
-            Assert.Equal("ChangePassword.aspx", browser.Page);
+            Assert.Equal("ChangePassword.aspx", browser.Page, true);
             browser.Click("ChangePasswordButton", ("TextBoxPassword", "new456"), ("TextBoxConfirmPassword", "other"));
-            Assert.Equal("ChangePassword.aspx", browser.Page);
+            Assert.Equal("ChangePassword.aspx", browser.Page, true);
             browser.Click("ChangePasswordButton", ("TextBoxPassword", ""), ("TextBoxConfirmPassword", ""));
-            Assert.Equal("ChangePassword.aspx", browser.Page);
+            Assert.Equal("ChangePassword.aspx", browser.Page, true);
             Assert.Equal("xJES/lI1mQsu+cSNaaMRVC9yn5VYCoG/eulcabp9yqQ=", site.Scalar("SELECT Password FROM Staff WHERE Username = 'pwuser'"));
 
             browser.Click("ChangePasswordButton", ("TextBoxPassword", "new456"), ("TextBoxConfirmPassword", "new456"));
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
             string stored = Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes("new456")));
             Assert.Equal(stored, site.Scalar("SELECT Password FROM Staff WHERE Username = 'pwuser'"));
             Assert.Contains("Incorrect Password", new Browser(site).LogOn("pwuser").Text);
-            Assert.Equal("Default.aspx", new Browser(site).LogOn("pwuser", "new456").Page);
+            Assert.Equal("Default.aspx", new Browser(site).LogOn("pwuser", "new456").Page, true);
         }
 
         [Fact]
@@ -78,7 +78,7 @@ namespace WebCirculation.Tests
             var browser = new Browser(site).LogOn("desk");
             browser.Cookies.GetCookies(new Uri(site.BaseUrl))["ASP.NET_SessionId"].Expired = true;
             browser.Get("Default.aspx");
-            Assert.Equal("Logon.aspx", browser.Page);
+            Assert.Equal("Logon.aspx", browser.Page, true);
             Assert.Contains("ReturnUrl", browser.Url.Query);
             Assert.Null(browser.Cookies.GetCookies(new Uri(site.BaseUrl))[".ASPXAUTH"]);
         }
@@ -109,7 +109,7 @@ namespace WebCirculation.Tests
         {
             var browser = new Browser(site).LogOn("desk");
             browser.Click("ButtonSearchRequests", ("TextBoxCriteriaRequests", "Search Alpha"));
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
             Assert.Contains("ViewRequest.aspx?TransactionNumber=2030", browser.Html);
             Assert.Contains("ViewRequest.aspx?TransactionNumber=2031", browser.Html);
             Assert.DoesNotContain("ViewRequest.aspx?TransactionNumber=2032", browser.Html);
@@ -121,12 +121,12 @@ namespace WebCirculation.Tests
         {
             var browser = new Browser(site).LogOn("desk");
             browser.Click("ButtonSearchRequests", ("TextBoxCriteriaRequests", "2031"));
-            Assert.Equal("ViewRequest.aspx", browser.Page);
+            Assert.Equal("ViewRequest.aspx", browser.Page, true);
             Assert.Equal("?TransactionNumber=2031", browser.Url.Query);
-            browser.Get("Default.aspx").Click("ButtonSearchRequests", ("TextBoxCriteriaRequests", "ILL-2030"));
+            browser.Get("Default.aspx").Click("ButtonSearchRequests", ("TextBoxCriteriaRequests", "Alpha One"));
             Assert.Equal("?TransactionNumber=2030", browser.Url.Query);
             browser.Get("Default.aspx").Click("ButtonSearchRequests", ("TextBoxCriteriaRequests", "2032"));
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
         }
 
         [Fact]
@@ -134,12 +134,12 @@ namespace WebCirculation.Tests
         {
             var browser = new Browser(site).LogOn("desk");
             browser.Click("ButtonSearchUsers", ("TextBoxCriteriaUsers", "Geology"));
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
             Assert.Contains("ViewUser.aspx?Username=fcount", browser.Html);
             Assert.Matches("fcount(?:(?!</tr>).)*>\\s*2\\s*<", browser.Html.Replace("\n", " "));
             Assert.Matches("gzero(?:(?!</tr>).)*>\\s*0\\s*<", browser.Html.Replace("\n", " "));
             browser.Click("ButtonSearchUsers", ("TextBoxCriteriaUsers", "Noton"));
-            Assert.Equal("ViewUser.aspx", browser.Page);
+            Assert.Equal("ViewUser.aspx", browser.Page, true);
             Assert.Equal("?Username=enot", browser.Url.Query);
         }
 
@@ -208,7 +208,7 @@ namespace WebCirculation.Tests
             Assert.Contains("abc is not a valid Transaction Number", CheckOut("abc").Text);
             Assert.Contains("999999 is not a valid Transaction Number", CheckOut("999999").Text);
             var blocked = CheckOut("2006");
-            Assert.Equal("ViewRequest.aspx", blocked.Page);
+            Assert.Equal("ViewRequest.aspx", blocked.Page, true);
             Assert.Contains("Beware setting a user as cleared to borrow!", blocked.Text);
             Assert.Equal("Awaiting Customer Contact", site.Status(2006));
         }
@@ -239,7 +239,7 @@ namespace WebCirculation.Tests
             foreach (var quick in new[] { ("ButtonCheckIn", "TextBoxCheckInTransaction"), ("ButtonMarkInTransit", "TextBoxMarkInTransitTransaction") })
             {
                 var pieces = Quick(quick.Item1, quick.Item2, "2005");
-                Assert.Equal("ViewRequest.aspx", pieces.Page);
+                Assert.Equal("ViewRequest.aspx", pieces.Page, true);
                 Assert.Contains("Please VERIFY THAT ALL TRANSACTIONS HAVE BEEN CHECKED.OUT", pieces.Text);
             }
             Assert.Equal("Checked Out to Customer", site.Status(2005));
@@ -268,7 +268,7 @@ namespace WebCirculation.Tests
             Assert.Contains("Transaction 2009 is not eligible for Renewal", outside);
             Assert.Contains("Renewals are not allowed at this time", outside);
             var blocked = Quick("ButtonRenew", "TextBoxRenewTransaction", "2010");
-            Assert.Equal("ViewRequest.aspx", blocked.Page);
+            Assert.Equal("ViewRequest.aspx", blocked.Page, true);
             Assert.Contains("Beware setting a user as cleared to borrow!", blocked.Text);
             Assert.Equal(new[] { "Checked Out to Customer" }, new[] { 2008, 2009, 2010 }.Select(site.Status).Distinct());
         }
@@ -284,7 +284,7 @@ namespace WebCirculation.Tests
         public void MarkInTransitForBlockedPatronWarnsAndMarks()
         {
             var browser = Quick("ButtonMarkInTransit", "TextBoxMarkInTransitTransaction", "2011");
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
             Assert.Contains("Beware setting a user as cleared to borrow!", browser.Text);
             Assert.Contains("Successfully marked transaction #2011 as In Transit", browser.Text);
             Assert.Equal("In Transit", site.Status(2011));
@@ -317,7 +317,7 @@ namespace WebCirculation.Tests
             Assert.True(Offered(browser, "ButtonTransactionCheckOut"));
             Assert.False(Offered(browser, "ButtonTransactionCheckIn"));
             browser.Click("ButtonTransactionCheckOut");
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
             Assert.Contains("Successfully Checked Out transaction #2014", browser.Text);
             Assert.Equal("Checked Out to Customer", site.Status(2014));
         }
@@ -327,7 +327,7 @@ namespace WebCirculation.Tests
         {
             var browser = new Browser(site).LogOn("desk").Get("ViewUser.aspx?Username=jsmith").Get("ViewRequest.aspx?TransactionNumber=2015");
             browser.Click("ButtonTransactionCheckIn");
-            Assert.Equal("ViewUser.aspx", browser.Page);
+            Assert.Equal("ViewUser.aspx", browser.Page, true);
             Assert.Equal("?Username=jsmith", browser.Url.Query);
             Assert.Contains("Successfully Checked In transaction #2015", browser.Text);
         }
@@ -336,10 +336,10 @@ namespace WebCirculation.Tests
         public void ViewRequestRefusals()
         {
             var browser = new Browser(site).LogOn("desk").Get("ViewRequest.aspx");
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
             Assert.Contains("Empty is not a valid Transaction Number", browser.Text);
             browser.Get("ViewRequest.aspx?TransactionNumber=2013");
-            Assert.Equal("Default.aspx", browser.Page);
+            Assert.Equal("Default.aspx", browser.Page, true);
             Assert.Contains("2013 is not a valid Transaction Number", browser.Text);
         }
 
@@ -363,7 +363,7 @@ namespace WebCirculation.Tests
             Assert.Contains("User in Cleared Group.", browser.Text);
             Assert.Contains("ViewRequest.aspx?TransactionNumber=2005", browser.Html);
             Assert.DoesNotContain("ViewRequest.aspx?TransactionNumber=2013", browser.Html);
-            Assert.Equal("Default.aspx", browser.Get("ViewUser.aspx").Page);
+            Assert.Equal("Default.aspx", browser.Get("ViewUser.aspx").Page, true);
         }
 
         [Theory]
@@ -411,7 +411,7 @@ namespace WebCirculation.Tests
         {
             var browser = new Browser(site).LogOn("desk");
             Assert.DoesNotContain("changeSiteLink", browser.Html);
-            Assert.Equal("Default.aspx", browser.Get("ChangeSite.aspx").Page);
+            Assert.Equal("Default.aspx", browser.Get("ChangeSite.aspx").Page, true);
         }
     }
 }

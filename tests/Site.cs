@@ -55,7 +55,6 @@ namespace WebCirculation.Tests
             {
                 throw new InvalidOperationException("start.sh ended before serving the site");
             }
-            process.BeginOutputReadLine();
             if (!withLogonDbc)
             {
                 // Application_Start reads Logon.dbc at the first request, after the stand-in started.

@@ -1,0 +1,1 @@
+<%@ Application Inherits="RalbeTec.ILLiad.WebCirculation.Global" Language="C#" %>
