@@ -251,7 +251,7 @@ namespace WebCirculation.Tests
         {
             var browser = Quick("ButtonRenew", "TextBoxRenewTransaction", "2007");
             Assert.Contains("Successfully processed Renewal for Transaction 2007", browser.Text);
-            DateTime due = DateTime.Parse((string)site.Scalar("SELECT DueDate FROM Transactions WHERE TransactionNumber = 2007"), CultureInfo.InvariantCulture);
+            DateTime due = DateTime.Parse(site.Scalar("SELECT DueDate FROM Transactions WHERE TransactionNumber = 2007"), CultureInfo.InvariantCulture);
             Assert.Equal(new DateTime(2027, 1, 24), due.Date);
             Assert.Equal("No", site.Scalar("SELECT RenewalsAllowed FROM Transactions WHERE TransactionNumber = 2007"));
             Assert.StartsWith("Renewed by Customer to ", site.Status(2007));

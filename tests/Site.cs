@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -78,18 +79,10 @@ namespace WebCirculation.Tests
             get { return File.Exists(LogFile) ? File.ReadAllText(LogFile) : string.Empty; }
         }
 
-        public object Scalar(string sql, params object[] values)
+        /// <summary>The first value the statement reads, or null when it reads none.</summary>
+        public string Scalar(string sql, params object[] values)
         {
-            using (var connection = new SqlConnection(ConnectionString))
-            {
-                connection.Open();
-                var command = new SqlCommand(sql, connection);
-                for (int i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                return command.ExecuteScalar();
-            }
+            return Column(sql, values).FirstOrDefault();
         }
 
         public List<string> Column(string sql, params object[] values)
@@ -116,7 +109,7 @@ namespace WebCirculation.Tests
 
         public string Status(int transactionNumber)
         {
-            return (string)Scalar("SELECT TransactionStatus FROM Transactions WHERE TransactionNumber = @p0", transactionNumber);
+            return Scalar("SELECT TransactionStatus FROM Transactions WHERE TransactionNumber = @p0", transactionNumber);
         }
 
         public void Dispose()
