@@ -24,6 +24,11 @@ dotnet stubs/SqlServer/bin/SqlServer.dll "$SQL_PORT" src/App_Data/Schema.sql "$D
 until grep -qs listening "$run/sql.log"; do sleep 0.2; done
 
 fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" > "$run/fastcgi.log" 2>&1 &
+fastcgi=$!
+until (exec 3<>"/dev/tcp/127.0.0.1/$FASTCGI_PORT") 2>/dev/null; do
+    kill -0 $fastcgi 2>/dev/null || { cat "$run/fastcgi.log" >&2; exit 1; }
+    sleep 0.2
+done
 
 cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;

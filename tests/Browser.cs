@@ -88,7 +88,7 @@ namespace WebCirculation.Tests
             Match field = Regex.Match(Html, "name=\"([^\"]*?\\$?" + id + ")\"");
             if (!field.Success)
             {
-                throw new InvalidOperationException("No field " + id + " on " + Url);
+                throw new InvalidOperationException("No field " + id + " on " + Url + ": " + Text);
             }
             return field.Groups[1].Value;
         }
