@@ -31,6 +31,7 @@ namespace WebCirculation.Tests
         public void LogOnWithRightPasswordOpensHome()
         {
             Assert.Equal("Default.aspx", new Browser(site).LogOn("desk").Page, true);
+            Assert.Equal("Default.aspx", new Browser(site).LogOn("DESK").Page, true);
         }
 
         [Theory]
@@ -253,6 +254,7 @@ namespace WebCirculation.Tests
             Assert.Contains("Successfully processed Renewal for Transaction 2007", browser.Text);
             DateTime due = DateTime.Parse(site.Scalar("SELECT DueDate FROM Transactions WHERE TransactionNumber = 2007"), CultureInfo.InvariantCulture);
             Assert.Equal(new DateTime(2027, 1, 24), due.Date);
+            Assert.Matches(@"Due date\s+01/24/2027\s+Renewals allowed", browser.Get("ViewRequest.aspx?TransactionNumber=2007").Text);
             Assert.Equal("No", site.Scalar("SELECT RenewalsAllowed FROM Transactions WHERE TransactionNumber = 2007"));
             Assert.StartsWith("Renewed by Customer to ", site.Status(2007));
             Assert.Contains("Renewals are not accepted for transaction 2007", Quick("ButtonRenew", "TextBoxRenewTransaction", "2007").Text);

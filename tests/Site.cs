@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -100,7 +101,7 @@ namespace WebCirculation.Tests
                 {
                     while (reader.Read())
                     {
-                        result.Add(Convert.ToString(reader[0]));
+                        result.Add(Convert.ToString(reader[0], CultureInfo.InvariantCulture));
                     }
                 }
             }

@@ -1,5 +1,6 @@
 // Stands in for SQL Server, for the site's Mono SqlClient: speaks TDS 7.4 on 127.0.0.1 and runs
 // every statement on one in-memory SQLite database loaded from the .sql files on the command line.
+// Text compares as SQL Server's default collation does, ignoring case; datetime columns go out as datetime.
 // Usage: dotnet SqlServer.dll <port> <file.sql> [<file.sql> ...]
 using System.Globalization;
 using System.Net;
@@ -116,11 +117,16 @@ static class Program
         {
             sql = "ATTACH DATABASE ':memory:' AS [" + schema.Groups[1].Value + "]";
         }
+        else if (Regex.IsMatch(sql, @"^\s*CREATE\s+TABLE\b", RegexOptions.IgnoreCase))
+        {
+            // Character columns take NOCASE, so that =, <>, IN and ORDER BY ignore case as on SQL Server.
+            sql = ReplaceOutsideQuotes(sql, @"[(,]\s*(\[[^\]]*\]|\w+)\s+n?(var)?(char|text)\b(\s*\(\s*\w+\s*\))?", text => text + " COLLATE NOCASE");
+        }
         sql = RewriteAliases(sql);
         // SQLite reads ISNULL as its postfix operator, so a call to it cannot parse even as a
         // registered function; ifnull is the same function under SQLite's name.
-        sql = ReplaceOutsideQuotes(sql, @"\bisnull\s*\(", () => "ifnull(");
-        sql = ReplaceOutsideQuotes(sql, @"\bINFORMATION_SCHEMA\.TABLES\b", Tables);
+        sql = ReplaceOutsideQuotes(sql, @"\bisnull\s*\(", text => "ifnull(");
+        sql = ReplaceOutsideQuotes(sql, @"\bINFORMATION_SCHEMA\.TABLES\b", text => Tables());
         var command = new SqliteCommand(sql, db);
         foreach ((string name, object value) in parameters ?? new List<(string, object)>())
         {
@@ -154,12 +160,13 @@ static class Program
         return sql.Substring(0, select.Index + select.Length) + string.Join(",", items) + sql.Substring(end);
     }
 
-    static string ReplaceOutsideQuotes(string sql, string pattern, Func<string> replacement)
+    /// <summary>Replaces each match of pattern outside quotes by what replacement makes of the matched text.</summary>
+    static string ReplaceOutsideQuotes(string sql, string pattern, Func<string, string> replacement)
     {
         string mask = Mask(ref sql, false);
         foreach (Match match in Regex.Matches(mask, pattern, RegexOptions.IgnoreCase).Reverse())
         {
-            sql = sql.Remove(match.Index, match.Length).Insert(match.Index, replacement());
+            sql = sql.Remove(match.Index, match.Length).Insert(match.Index, replacement(sql.Substring(match.Index, match.Length)));
         }
         return sql;
     }
@@ -463,8 +470,9 @@ static class Program
         }
 
         /// <summary>
-        /// Sends one result set. Each column is typed from its values: int or bigint when all are
-        /// integers, float when reals are among numbers, nvarchar otherwise (and when all are null).
+        /// Sends one result set. A column declared datetime goes out as datetime, its text read as
+        /// SQL Server reads it (month first). Others are typed from their values: int or bigint when
+        /// all are integers, float when reals are among numbers, nvarchar otherwise (and when all are null).
         /// </summary>
         long Result(SqliteDataReader reader)
         {
@@ -476,13 +484,14 @@ static class Program
                 reader.GetValues(row);
                 rows.Add(row);
             }
-            var kinds = new char[count];   // 'i' int, 'b' bigint, 'f' float, 's' nvarchar
+            var kinds = new char[count];   // 'd' datetime, 'i' int, 'b' bigint, 'f' float, 's' nvarchar
             w.Write((byte)0x81);
             w.Write((ushort)count);
             for (int c = 0; c < count; c++)
             {
                 var values = rows.Select(r => r[c]).Where(v => !(v is DBNull)).ToList();
-                kinds[c] = values.Count == 0 || values.Any(v => !(v is long || v is double)) ? 's'
+                kinds[c] = reader.GetDataTypeName(c).Equals("datetime", StringComparison.OrdinalIgnoreCase) ? 'd'
+                    : values.Count == 0 || values.Any(v => !(v is long || v is double)) ? 's'
                     : values.Any(v => v is double) ? 'f'
                     : values.All(v => (long)v >= int.MinValue && (long)v <= int.MaxValue) ? 'i' : 'b';
                 w.Write(0);
@@ -495,7 +504,7 @@ static class Program
                 }
                 else
                 {
-                    w.Write(kinds[c] == 'f' ? (byte)0x6D : (byte)0x26);
+                    w.Write(kinds[c] == 'd' ? (byte)0x6F : kinds[c] == 'f' ? (byte)0x6D : (byte)0x26);
                     w.Write(kinds[c] == 'i' ? (byte)4 : (byte)8);
                 }
                 BVarChar(reader.GetName(c));
@@ -514,6 +523,14 @@ static class Program
                         byte[] text = Encoding.Unicode.GetBytes(Convert.ToString(row[c], CultureInfo.InvariantCulture));
                         w.Write((ushort)text.Length);
                         w.Write(text);
+                    }
+                    else if (kinds[c] == 'd')
+                    {
+                        // Days since 1900-01-01, then the time of day in 1/300 seconds.
+                        DateTime time = DateTime.Parse(Convert.ToString(row[c], CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                        w.Write((byte)8);
+                        w.Write((int)(time.Date - new DateTime(1900, 1, 1)).TotalDays);
+                        w.Write((uint)(time.TimeOfDay.Ticks * 3 / 100000));
                     }
                     else if (kinds[c] == 'f')
                     {

@@ -72,9 +72,6 @@ namespace RalbeTec.ILLiad
 
         public string IllNumber { get; private set; }
 
-        /// <summary>
-        /// Dates come back as stored: text in the current culture's format, or a DateTime.
-        /// </summary>
         private static DateTime? ReadDate(object value)
         {
             return value is DBNull ? (DateTime?)null : Convert.ToDateTime(value);
