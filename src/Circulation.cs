@@ -33,7 +33,7 @@ namespace RalbeTec.ILLiad.WebCirculation
             // required: borrowing
             return request.ProcessType.GetValueOrDefault() == ProcessType.Borrowing
                 && request.ProcessType.HasValue
-                && (request.TransactionStatus.Equals("Awaiting Customer Contact", StringComparison.OrdinalIgnoreCase)
+                && (request.TransactionStatus.StartsWith("Awaiting Customer Contact", StringComparison.OrdinalIgnoreCase)
                 || request.TransactionStatus.StartsWith("Customer Notified via ", StringComparison.OrdinalIgnoreCase));
         }
 

@@ -184,8 +184,8 @@ namespace RalbeTec.ILLiad.WebCirculation
 
                         try
                         {
-                            // Errors from the operation itself are only logged here, with no
-                            // status message. The inner method already reports its own failures.
+                            // The inner method reports its own failures. Errors that escape it, such
+                            // as a failed user or site lookup, add a generic failure.
                             CirculateItem(transactionRequest, circOperation);
                         }
                         catch (Exception ex)
@@ -194,6 +194,7 @@ namespace RalbeTec.ILLiad.WebCirculation
                             {
                                 log.Debug(ex);
                             }
+                            AppendStatus(string.Format(Resources.WebResources.GenericFailure, string.Format("Circulate {0}", transactionInput)), "failure");
                         }
                     }
                     catch (ApplicationException ex)
@@ -206,12 +207,13 @@ namespace RalbeTec.ILLiad.WebCirculation
                     }
                     catch (Exception ex)
                     {
-                        // Any other lookup failure is only logged, so the user sees no message for
-                        // it.
+                        // Any other lookup failure, such as a database error, adds a generic
+                        // failure.
                         if (log.IsDebugEnabled)
                         {
                             log.Debug(ex);
                         }
+                        AppendStatus(string.Format(Resources.WebResources.GenericFailure, string.Format("Circulate {0}", transactionInput)), "failure");
                     }
                 }
                 else

@@ -21,7 +21,7 @@
                     <asp:Button ID="ButtonSearchUsers" runat="server" Text="Search patrons" OnClick="ButtonSearchUsers_Click" />
                     <dx:ASPxGridView ID="GridViewUsers" runat="server" AutoGenerateColumns="false">
                         <Columns>
-                            <asp:HyperLinkField HeaderText="Username" DataTextField="Username" DataNavigateUrlFields="Username" DataNavigateUrlFormatString="ViewUser.aspx?Username={0}" />
+                            <asp:TemplateField HeaderText="Username"><ItemTemplate><a href="ViewUser.aspx?Username=<%# HttpUtility.UrlEncode(Convert.ToString(Eval("Username"))) %>"><%# HttpUtility.HtmlEncode(Eval("Username")) %></a></ItemTemplate></asp:TemplateField>
                             <asp:BoundField HeaderText="LastName" DataField="LastName" />
                             <asp:BoundField HeaderText="FirstName" DataField="FirstName" />
                             <asp:BoundField HeaderText="Department" DataField="Department" />

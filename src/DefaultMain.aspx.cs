@@ -122,7 +122,7 @@ namespace RalbeTec.ILLiad.WebCirculation
                 sb.AppendLine("OR (TransactionStatus LIKE 'Renewed by Customer%')");
                 sb.AppendLine(")");
 
-                sb.AppendLine("AND (u.Username <> '@CurrentSite')");
+                sb.AppendLine("AND (u.Username <> @CurrentSite)");
 
                 int tn;
                 // A value that parses as an int is matched exactly against the number columns. Any
@@ -220,8 +220,9 @@ namespace RalbeTec.ILLiad.WebCirculation
                     sb.AppendLine("SELECT *, (SELECT COUNT(TransactionNumber) AS ActiveRequests FROM Transactions t WHERE t.Username = u.Username AND (t.TransactionStatus like @CustomerNotified or t.TransactionStatus like @RenewedByCustomer or t.TransactionStatus IN (@AwaitingCustomerContact,@CheckedOutToCustomer,@LoansRecalledFromPatrons,@InTransit))) AS ActiveRequests");
 
                     // On a shared server the patron search is limited to the selected site's Users
-                    // table, and the site's own account row is left out.
-                    if (RalbeTec.Configuration.Settings.IsSharedServer)
+                    // table, and the site's own account row is left out. With no site selected it
+                    // reads the default Users table, as SearchRequests does.
+                    if (RalbeTec.Configuration.Settings.IsSharedServer && !String.IsNullOrEmpty(SessionSettings.UserSelectedSite))
                     {
                         /* Fix: COLILLD-254: This will need to do a search based on the currenly selected site, if so. */
                         sb.AppendLine(String.Format("FROM [{0}].Users u", EscapeIdentifier(SessionSettings.UserSelectedSite)));
@@ -276,9 +277,9 @@ namespace RalbeTec.ILLiad.WebCirculation
                     adapter.Fill(searchResults);
                     if (searchResults.Rows.Count == 1)
                     {
-                        // One match opens that patron directly. The username goes into the query
-                        // string as it stands.
-                        Response.Redirect(String.Format("ViewUser.aspx?Username={0}", searchResults.Rows[0]["Username"]));
+                        // One match opens that patron directly. UrlEncode keeps usernames with
+                        // special characters intact in the query string.
+                        Response.Redirect(String.Format("ViewUser.aspx?Username={0}", Server.UrlEncode(Convert.ToString(searchResults.Rows[0]["Username"]))));
                     }
                     else
                     {

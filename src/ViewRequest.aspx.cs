@@ -220,9 +220,7 @@ namespace RalbeTec.ILLiad.WebCirculation
             Master.MarkInTransitTransactionButton.Click += new EventHandler(CirculateItem);
             Master.RenewTransactionButton.Click += new EventHandler(CirculateItem);
 
-            // This parses the query string again even when the check above passed only on the
-            // ViewState value, and int.Parse throws on a missing or non-numeric value.
-            transactionRequest = new Transaction(int.Parse(Request.Params["TransactionNumber"]));
+            transactionRequest = new Transaction(intTransactionNumber);
             transactionUser = new User(transactionRequest.Username);
 
             if (log.IsDebugEnabled)
@@ -389,13 +387,13 @@ namespace RalbeTec.ILLiad.WebCirculation
                             SessionSettings.CirculationType = Circulation.CirculationOperation.CheckOut;
                             try
                             {
-                                // An exception is logged only at debug level and is then reported
-                                // as a plain failure, because isSuccess stays false.
+                                // An exception is logged and then reported as a plain failure,
+                                // because isSuccess stays false.
                                 isSuccess = Circulation.CheckOut(transaction, SessionSettings.CurrentStaffUsername);
                             }
                             catch (Exception ex)
                             {
-                                if (log.IsDebugEnabled) { log.Debug(ex); }
+                                log.Error(ex);
 
                             }
 
@@ -418,7 +416,7 @@ namespace RalbeTec.ILLiad.WebCirculation
                             }
                             catch (Exception ex)
                             {
-                                if (log.IsDebugEnabled) { log.Debug(ex); }
+                                log.Error(ex);
 
                             }
 
@@ -442,7 +440,7 @@ namespace RalbeTec.ILLiad.WebCirculation
                             }
                             catch (Exception ex)
                             {
-                                if (log.IsDebugEnabled) { log.Debug(ex); }
+                                log.Error(ex);
 
                             }
                             
@@ -486,7 +484,7 @@ namespace RalbeTec.ILLiad.WebCirculation
                                 }
                                 catch (Exception ex)
                                 {
-                                    if (log.IsDebugEnabled) { log.Debug(ex); }
+                                    log.Error(ex);
                                 }
                                 
                                 if (isSuccess)

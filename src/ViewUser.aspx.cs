@@ -57,20 +57,19 @@ namespace RalbeTec.ILLiad.WebCirculation
                 {
                     SqlCommand comm = conn.CreateCommand();
                     string dbName = String.Empty;
-                    if (Settings.IsSharedServer)
+                    if (Settings.IsSharedServer && !String.IsNullOrEmpty(Convert.ToString(Session["UserSelectedSite"])))
                     {
                         // On a shared server the site chosen in session becomes a bracketed
                         // database prefix. Doubling any closing bracket keeps the name inside the
-                        // brackets; a null session value gives "[]." and the query fails.
+                        // brackets. With no site chosen, the default Users table is read.
                         dbName = String.Format("[{0}].", Convert.ToString(Session["UserSelectedSite"]).Replace("]", "]]"));
                     }
 
                     // ILL-5335 Adds CLEARED <> 'DIS' to exclude users with the DIS cleared value
                     comm.CommandText = String.Format("SELECT u.*, isnull(l.value, u.NVTGC) as DeliveryLocation FROM {0}Users u LEFT JOIN DeliveryLocations l ON u.NVTGC = l.Symbol WHERE u.Username = @Username AND u.Cleared <> 'DIS'", dbName);
-                    // The lookup reads the query string, while the check above, the title and the
-                    // requests query read Request.Params, which also covers form, cookie and
-                    // server values. Both must resolve to the same user.
-                    comm.Parameters.AddWithValue("@Username", Request.QueryString["Username"]);
+                    // Like the check above, the title and the requests query, the lookup reads
+                    // Request.Params, which also covers form, cookie and server values.
+                    comm.Parameters.AddWithValue("@Username", Request.Params["Username"]);
 
                     DataTable dt = new DataTable();
                     try
@@ -78,8 +77,8 @@ namespace RalbeTec.ILLiad.WebCirculation
                         if (log.IsDebugEnabled)
                             log.Debug(comm.CommandText);
                         var adapter = new SqlDataAdapter(comm);
-                        // A failed query is only logged at debug level. An empty table is still
-                        // cached and bound, so the page shows no user rather than an error.
+                        // A failed query is logged and shown as a failure message. The empty
+                        // table is still cached and bound.
                         adapter.Fill(dt);
 
                         if (log.IsDebugEnabled)
@@ -87,8 +86,10 @@ namespace RalbeTec.ILLiad.WebCirculation
                     }
                     catch (Exception err)
                     {
-                        if (log.IsDebugEnabled)
-                            log.Debug(err);
+                        log.Error(err);
+                        var messages = SessionSettings.Messages;
+                        messages.Add(new StatusMessage(WebResources.GenericFailure, "failure"));
+                        SessionSettings.Messages = messages;
                     }
 
                     //Put Datatable into ViewState
@@ -135,7 +136,7 @@ namespace RalbeTec.ILLiad.WebCirculation
                         selectSql.AppendLine("SELECT t.*,");
                         selectSql.AppendLine("Title = CASE t.RequestType WHEN 'Loan' THEN t.LoanTitle ELSE t.PhotoJournalTitle END,");
                         selectSql.AppendLine("Author = CASE t.RequestType WHEN 'Loan' THEN t.LoanAuthor ELSE t.PhotoArticleAuthor END");
-                        if (Settings.IsSharedServer)
+                        if (Settings.IsSharedServer && !String.IsNullOrEmpty(Convert.ToString(Session["UserSelectedSite"])))
                         {
                             // Only the Users table is site-prefixed. Transactions always comes
                             // from the connection's default database.
@@ -170,8 +171,10 @@ namespace RalbeTec.ILLiad.WebCirculation
                         }
                         catch (Exception err)
                         {
-                            if (log.IsDebugEnabled)
-                                log.Debug(err);
+                            log.Error(err);
+                            var messages = SessionSettings.Messages;
+                            messages.Add(new StatusMessage(WebResources.GenericFailure, "failure"));
+                            SessionSettings.Messages = messages;
                         }
 
                         //Put Datatable into ViewState

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace WebCirculation.Tests
@@ -44,6 +45,9 @@ namespace WebCirculation.Tests
             Assert.Equal("Awaiting Customer Contact", site.Status(2020));
             browser.Click("ButtonSearchRequests", ("TextBoxCriteriaRequests", "2020"));
             Assert.Equal("Default.aspx", browser.Page, true);
+            // 2022 belongs to the site's own account row, which searches leave out.
+            browser.Click("ButtonSearchRequests", ("TextBoxCriteriaRequests", "2022"));
+            Assert.Equal("Default.aspx", browser.Page, true);
         }
 
         [Fact]
@@ -53,6 +57,25 @@ namespace WebCirculation.Tests
             Assert.Contains("Change Site (LAW)", browser.Text);
             Assert.DoesNotContain("$changeSiteLink'", browser.Html.Replace("&#39;", "'"));
             Assert.Equal("Default.aspx", browser.Get("ChangeSite.aspx").Page, true);
+        }
+    }
+
+    /// <summary>Job 13: with no site schemas found, no site is selected and the default Users table is read.</summary>
+    public class SharedServerWithoutSitesTests
+    {
+        [Fact]
+        public void PatronSearchAndPatronPageReadTheDefaultUsers()
+        {
+            string data = File.ReadAllText(Path.Combine(Site.Root, "tests", "data.sql"));
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, data.Substring(0, data.IndexOf("CREATE SCHEMA")));
+            using (var site = new Site(true, data: file))
+            {
+                var browser = new Browser(site).LogOn("global").Click("ButtonSearchUsers", ("TextBoxCriteriaUsers", "Historian"));
+                Assert.Contains("ViewUser.aspx?Username=jsmith", browser.Html);
+                Assert.Contains("Smith, Jane", browser.Get("ViewUser.aspx?Username=jsmith").Text);
+            }
+            File.Delete(file);
         }
     }
 

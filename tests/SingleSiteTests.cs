@@ -192,6 +192,7 @@ namespace WebCirculation.Tests
             Assert.Contains("Successfully Checked Out transaction #2001", CheckOut("2001").Text);
             Assert.Equal("Checked Out to Customer", site.Status(2001));
             Assert.Equal(new[] { "desk" }, site.Column("SELECT ChangedBy FROM Tracking WHERE TransactionNumber = 2001"));
+            Assert.Contains("Successfully Checked Out transaction #2018", CheckOut("2018").Text);
         }
 
         [Fact]

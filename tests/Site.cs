@@ -14,7 +14,7 @@ namespace WebCirculation.Tests
     /// <summary>
     /// One running copy of the site, started through the README's start script on free loopback
     /// ports, with its own copy of the site root (its own Logon.dbc and log.config) and the tests'
-    /// data.
+    /// data, or the data file named.
     /// </summary>
     public class Site : IDisposable
     {
@@ -24,7 +24,7 @@ namespace WebCirculation.Tests
         readonly int sqlPort;
         readonly Process process;
 
-        public Site(bool sharedServer, bool withLogonDbc = true)
+        public Site(bool sharedServer, bool withLogonDbc = true, string data = null)
         {
             SiteRoot = Path.Combine(Path.GetTempPath(), "webcirc-" + Guid.NewGuid().ToString("N"));
             CopyFolder(Path.Combine(Root, "src"), SiteRoot);
@@ -45,7 +45,7 @@ namespace WebCirculation.Tests
             start.Environment["PORT"] = port.ToString();
             start.Environment["FASTCGI_PORT"] = FreePort().ToString();
             start.Environment["SITE"] = SiteRoot;
-            start.Environment["DATA"] = Path.Combine(Root, "tests", "data.sql");
+            start.Environment["DATA"] = data ?? Path.Combine(Root, "tests", "data.sql");
             process = Process.Start(start);
             process.ErrorDataReceived += (s, e) => { };
             process.BeginErrorReadLine();

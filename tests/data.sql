@@ -42,6 +42,8 @@ INSERT INTO Transactions (TransactionNumber, Username, RequestType, ProcessType,
 INSERT INTO Transactions (TransactionNumber, Username, RequestType, ProcessType, LoanTitle, PhotoJournalTitle, ILLNumber, SystemID, TransactionStatus, DueDate, RenewalsAllowed, RenewalsBegin, RenewalsEnd, Pieces) VALUES (2034, 'fcount', 'Loan', 'Borrowing', 'Rocks', NULL, 'ILL-2034', 'OCLC', 'Awaiting Customer Contact', NULL, NULL, '2020-01-01', '2099-12-31', 1);
 INSERT INTO Transactions (TransactionNumber, Username, RequestType, ProcessType, LoanTitle, PhotoJournalTitle, ILLNumber, SystemID, TransactionStatus, DueDate, RenewalsAllowed, RenewalsBegin, RenewalsEnd, Pieces) VALUES (2035, 'fcount', 'Loan', 'Borrowing', 'Minerals', NULL, 'ILL-2035', 'OCLC', 'Renewed by Customer to 1/1/2027', NULL, NULL, '2020-01-01', '2099-12-31', 1);
 INSERT INTO Transactions (TransactionNumber, Username, RequestType, ProcessType, LoanTitle, PhotoJournalTitle, ILLNumber, SystemID, TransactionStatus, DueDate, RenewalsAllowed, RenewalsBegin, RenewalsEnd, Pieces) VALUES (2036, 'fcount', 'Loan', 'Borrowing', 'Fossils', NULL, 'ILL-2036', 'OCLC', 'Request Finished', NULL, NULL, '2020-01-01', '2099-12-31', 1);
+INSERT INTO Transactions (TransactionNumber, Username, RequestType, ProcessType, LoanTitle, PhotoJournalTitle, ILLNumber, SystemID, TransactionStatus, DueDate, RenewalsAllowed, RenewalsBegin, RenewalsEnd, Pieces) VALUES (2018, 'jsmith', 'Loan', 'Borrowing', 'Pompeii', NULL, 'ILL-2018', 'OCLC', 'Awaiting Customer Contact by Phone', NULL, NULL, '2020-01-01', '2099-12-31', 1);
+INSERT INTO Transactions (TransactionNumber, Username, RequestType, ProcessType, LoanTitle, PhotoJournalTitle, ILLNumber, SystemID, TransactionStatus, DueDate, RenewalsAllowed, RenewalsBegin, RenewalsEnd, Pieces) VALUES (2022, 'ILL', 'Loan', 'Borrowing', 'Desk Copy', NULL, 'ILL-2022', 'OCLC', 'Awaiting Customer Contact', NULL, NULL, '2020-01-01', '2099-12-31', 1);
 CREATE SCHEMA ILL;
 CREATE TABLE ILL.Users (
     Username nvarchar(50) NOT NULL PRIMARY KEY, LastName nvarchar(40) NULL, FirstName nvarchar(40) NULL,
@@ -49,6 +51,7 @@ CREATE TABLE ILL.Users (
     Department nvarchar(255) NULL, NVTGC nvarchar(20) NULL, Cleared nvarchar(3) NULL
 );
 INSERT INTO ILL.Users SELECT * FROM Users;
+INSERT INTO ILL.Users (Username, LastName, FirstName, NVTGC, Cleared) VALUES ('ILL', 'Site', 'ILL', 'ILL', 'Yes');
 CREATE SCHEMA LAW;
 CREATE TABLE LAW.Users (
     Username nvarchar(50) NOT NULL PRIMARY KEY, LastName nvarchar(40) NULL, FirstName nvarchar(40) NULL,
