@@ -57,7 +57,7 @@ namespace RalbeTec.ILLiad.WebCirculation
                 {
                     SqlCommand comm = conn.CreateCommand();
                     string dbName = String.Empty;
-                    if (Settings.IsSharedServer && !String.IsNullOrEmpty(Convert.ToString(Session["UserSelectedSite"])))
+                    if (Settings.IsSharedServer && !String.IsNullOrEmpty(SessionSettings.UserSelectedSite))
                     {
                         // On a shared server the site chosen in session becomes a bracketed
                         // database prefix. Doubling any closing bracket keeps the name inside the
@@ -136,7 +136,7 @@ namespace RalbeTec.ILLiad.WebCirculation
                         selectSql.AppendLine("SELECT t.*,");
                         selectSql.AppendLine("Title = CASE t.RequestType WHEN 'Loan' THEN t.LoanTitle ELSE t.PhotoJournalTitle END,");
                         selectSql.AppendLine("Author = CASE t.RequestType WHEN 'Loan' THEN t.LoanAuthor ELSE t.PhotoArticleAuthor END");
-                        if (Settings.IsSharedServer && !String.IsNullOrEmpty(Convert.ToString(Session["UserSelectedSite"])))
+                        if (Settings.IsSharedServer && !String.IsNullOrEmpty(SessionSettings.UserSelectedSite))
                         {
                             // Only the Users table is site-prefixed. Transactions always comes
                             // from the connection's default database.
