@@ -22,17 +22,14 @@ namespace RalbeTec.ILLiad.WebCirculation
         /// <returns></returns>
         public static bool IsCheckOutValid(Transaction request)
         {
-            // A null ProcessType becomes the enum default through GetValueOrDefault, so the
-            // HasValue test is what refuses transactions with no process type. Status tests ignore
-            // case.
+            // A transaction with no process type is refused. Status tests ignore case.
             if (log.IsDebugEnabled)
             {
                 log.DebugFormat("Check Out only available for borrowing transactions when status starts with 'Awaiting Customer Contact' or 'Customer Notified via '. Current Status for Transaction {0}: {1}", request.TransactionNumber.ToString(), request.TransactionStatus);
             }
 
             // required: borrowing
-            return request.ProcessType.GetValueOrDefault() == ProcessType.Borrowing
-                && request.ProcessType.HasValue
+            return request.ProcessType == ProcessType.Borrowing
                 && (request.TransactionStatus.StartsWith("Awaiting Customer Contact", StringComparison.OrdinalIgnoreCase)
                 || request.TransactionStatus.StartsWith("Customer Notified via ", StringComparison.OrdinalIgnoreCase));
         }
@@ -114,7 +111,7 @@ namespace RalbeTec.ILLiad.WebCirculation
         {
             // The window is half-open in local server time: RenewalsBegin is inclusive and
             // RenewalsEnd is exclusive, so the exact end moment is already refused.
-            bool validRenewalPeriod = (DateTime.Now >= request.RenewalsBegin && DateTime.Now < request.RenewalsEnd) ? true : false;
+            bool validRenewalPeriod = DateTime.Now >= request.RenewalsBegin && DateTime.Now < request.RenewalsEnd;
 
             log.InfoFormat("Renewal period for Transaction {0} is valid from {1} through {2}",
                 request.TransactionNumber, request.RenewalsBegin, request.RenewalsEnd);
@@ -296,7 +293,7 @@ namespace RalbeTec.ILLiad.WebCirculation
             // The "Returned" ESP update is queued before any status change, so it is already
             // recorded even if the status updates below throw. A missing ProcessType is sent as
             // Borrowing.
-            Utility.AddEspUpdate(request.TransactionNumber, request.ProcessType.HasValue ? request.ProcessType.GetValueOrDefault() : ProcessType.Borrowing, request.SystemId, request.IllNumber, "Returned");
+            Utility.AddEspUpdate(request.TransactionNumber, request.ProcessType ?? ProcessType.Borrowing, request.SystemId, request.IllNumber, "Returned");
             
             try
             {
@@ -461,8 +458,6 @@ namespace RalbeTec.ILLiad.WebCirculation
         {
             bool updateComplete = false;
 
-            bool returnValue;
-
             try
             {
                 switch (operation)
@@ -483,15 +478,13 @@ namespace RalbeTec.ILLiad.WebCirculation
                         updateComplete = MarkInTransit(request, SessionSettings.CurrentStaffUsername);
                         break;
                 }
-
-                returnValue = updateComplete;
             }
             catch
             {
                 throw;
             }
 
-            return returnValue;
+            return updateComplete;
         }
 
         /// <summary>
