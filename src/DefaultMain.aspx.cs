@@ -213,7 +213,6 @@ namespace RalbeTec.ILLiad.WebCirculation
                 using (SqlConnection connection = RalbeTec.Configuration.Settings.CreateConnection())
                 {
                     StringBuilder sb = new StringBuilder();
-                    SqlCommand command = connection.CreateCommand();
 
                     // ActiveRequests counts each user's loans in the active statuses. The status
                     // texts are passed as parameters bound further down.

@@ -374,9 +374,6 @@ namespace RalbeTec.ILLiad.WebCirculation
                 // on the first load.
                 if (int.TryParse(ViewState["TransactionNumber"].ToString(), out transactionNumber))
                 {
-                    object requestDetail = ViewState["RequestDetail"];
-                    if (log.IsDebugEnabled) { log.Debug("RequestDetail DataTable retrieved from ViewState"); }
-
                     Transaction transaction = new Transaction(transactionNumber);
                     if (log.IsDebugEnabled) { log.DebugFormat("LinkButton {0} was pressed", ((LinkButton)sender).ID); }
                     
