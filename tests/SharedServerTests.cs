@@ -8,7 +8,7 @@ namespace WebCirculation.Tests
     {
     }
 
-    /// <summary>Job 13: site selection and site scoping on a shared server.</summary>
+    /// <summary>Site selection and site scoping on a shared server.</summary>
     [Collection("shared server")]
     public class SharedServerTests
     {
@@ -60,7 +60,7 @@ namespace WebCirculation.Tests
         }
     }
 
-    /// <summary>Job 13: with no site schemas found, no site is selected and the default Users table is read.</summary>
+    /// <summary>With no site schemas found, no site is selected and the default Users table is read.</summary>
     public class SharedServerWithoutSitesTests
     {
         [Fact]
@@ -79,7 +79,7 @@ namespace WebCirculation.Tests
         }
     }
 
-    /// <summary>Job 1: a missing Logon.dbc is only logged; the logon then fails to connect.</summary>
+    /// <summary>A missing Logon.dbc is only logged; the logon then fails to connect.</summary>
     public class MissingLogonDbcTests
     {
         [Fact]

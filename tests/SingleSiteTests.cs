@@ -10,7 +10,7 @@ namespace WebCirculation.Tests
     {
     }
 
-    /// <summary>Jobs 1 to 4 and 15 to 16: signing on and off, passwords, session and logging.</summary>
+    /// <summary>Signing on and off, passwords, session and logging.</summary>
     [Collection("single site")]
     public class LogonTests
     {
@@ -94,7 +94,7 @@ namespace WebCirculation.Tests
         }
     }
 
-    /// <summary>Jobs 5 and 6: the two searches on the home page.</summary>
+    /// <summary>The two searches on the home page.</summary>
     [Collection("single site")]
     public class SearchTests
     {
@@ -165,7 +165,7 @@ namespace WebCirculation.Tests
         }
     }
 
-    /// <summary>Jobs 7 to 10: the master page's quick tasks.</summary>
+    /// <summary>The master page's quick tasks.</summary>
     [Collection("single site")]
     public class QuickTaskTests
     {
@@ -294,7 +294,7 @@ namespace WebCirculation.Tests
         }
     }
 
-    /// <summary>Jobs 11, 12 and 14: the request and patron pages and the customization switches.</summary>
+    /// <summary>The request and patron pages and the customization switches.</summary>
     [Collection("single site")]
     public class PageTests
     {
